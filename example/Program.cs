@@ -1,0 +1,72 @@
+// Example host: does the CT Label Printing host's part for one call of a driver.
+//   ExampleHost <driver.dll> test <printer> <report path> [Name=Value ...]
+//   ExampleHost <driver.dll> print <printer> <report> [Name=Value ...]
+// Name=Value sets the RunParameters property of that name, or else sets or adds the driver setting of that name.
+using CompuTec.LabelPrinting.Drivers;
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+
+namespace ExampleHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 4)
+            {
+                Console.Error.WriteLine("usage: ExampleHost <driver.dll> test|print <printer> <report> [Name=Value ...]");
+                return 2;
+            }
+            IDriver driver = LoadDriver(args[0]);
+            string printer = args[2], reportPath = args[3];
+            PrintResult result;
+            if (args[1] == "test")
+            {
+                result = driver.Test(printer, reportPath);
+            }
+            else
+            {
+                var parameters = new RunParameters { PrinterCode = printer };
+                foreach (string pair in args.Skip(4))
+                    Set(driver, parameters, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
+                byte[] file = reportPath.EndsWith(".rpt", StringComparison.OrdinalIgnoreCase) ? Encoding.UTF8.GetBytes(reportPath) : File.ReadAllBytes(reportPath);
+                result = driver.Print(new Report(reportPath, file), parameters, driver.DriverSettings);
+            }
+            foreach (var error in result.Errors)
+                Console.WriteLine("Error {0}: {1}", error.Key, error.Value);
+            if (!string.IsNullOrEmpty(result.OutputFilePdf))
+                Console.WriteLine("PDF: " + result.OutputFilePdf);
+            if (result.Errors.Count == 0)
+                Console.WriteLine("OK");
+            return result.Errors.Count == 0 ? 0 : 1;
+        }
+
+        // As the host does with DriverFileName: the file as given, else beside this program.
+        private static IDriver LoadDriver(string fileName)
+        {
+            string path = File.Exists(fileName) ? fileName : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
+            Type type = Assembly.LoadFrom(path).GetTypes().First(t => typeof(IDriver).IsAssignableFrom(t) && !t.IsAbstract);
+            var driver = (IDriver)Activator.CreateInstance(type);
+            driver.DriverFileName = Path.GetFullPath(path);
+            return driver;
+        }
+
+        private static void Set(IDriver driver, RunParameters parameters, string name, string value)
+        {
+            PropertyInfo property = typeof(RunParameters).GetProperty(name);
+            if (property != null)
+            {
+                property.SetValue(parameters, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
+                return;
+            }
+            IDriverProperty setting = driver.DriverSettings.FirstOrDefault(s => s.ParameterName == name);
+            if (setting == null)
+                driver.DriverSettings.Add(setting = new DriverProperty { ParameterName = name, ValueType = typeof(string) });
+            setting.Value = Convert.ChangeType(value, setting.ValueType ?? typeof(string), CultureInfo.InvariantCulture);
+        }
+    }
+}

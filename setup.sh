@@ -1,0 +1,14 @@
+#!/bin/sh
+# Installs Mono and CUPS, starts cupsd and adds the printer queues that the tests and examples use.
+set -e
+if ! command -v mono >/dev/null || ! command -v cupsd >/dev/null || ! command -v lpadmin >/dev/null; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel cups-daemon cups-client
+fi
+pgrep -x cupsd >/dev/null || cupsd
+for queue in LabelPrinter None; do
+    tries=0
+    until lpadmin -p "$queue" -E -v file:///dev/null; do
+        tries=$((tries + 1)); [ $tries -lt 20 ] || exit 1; sleep 0.5
+    done
+done
