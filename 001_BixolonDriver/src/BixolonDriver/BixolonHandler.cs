@@ -180,10 +180,10 @@ namespace BixolonDriver
                     BXLLIB.PrintDirect(copystring);
                     BXLLIB.Prints(1, 1);
                     BXLLIB.EndLabel();
-                    BXLLIB.DisconnectPrinter();
 
                     logger.Trace(string.Format("Print succeeded. (Copy No = {0})", (parameters.StartFrom + i + 1)));
                 }
+                BXLLIB.DisconnectPrinter();
                 return printResult.OK;
             }
             catch (Exception ex)
