@@ -1,9 +1,11 @@
 // Example host: does the CT Label Printing host's part for one call of a driver.
 //   ExampleHost <driver.dll> test <printer> <report path> [Name=Value ...]
 //   ExampleHost <driver.dll> print <printer> <report> [Name=Value ...]
-// Name=Value sets the RunParameters property of that name, or else sets or adds the driver setting of that name.
+// Name=Value sets the RunParameters property of that name, or else sets or adds the driver setting of that name;
+// Param:Name=Value adds a report parameter and Connection=... gives the connection string, for the Print overload with both.
 using CompuTec.LabelPrinting.Drivers;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -23,6 +25,19 @@ namespace ExampleHost
             }
             IDriver driver = LoadDriver(args[0]);
             string printer = args[2], reportPath = args[3];
+            var parameters = new RunParameters { PrinterCode = printer };
+            var reportParameters = new List<KeyValuePair<string, string>>();
+            string connection = null;
+            foreach (string pair in args.Skip(4))
+            {
+                string name = pair.Substring(0, pair.IndexOf('=')), value = pair.Substring(pair.IndexOf('=') + 1);
+                if (name.StartsWith("Param:"))
+                    reportParameters.Add(new KeyValuePair<string, string>(name.Substring(6), value));
+                else if (name == "Connection")
+                    connection = value;
+                else
+                    Set(driver, parameters, name, value);
+            }
             PrintResult result;
             if (args[1] == "test")
             {
@@ -30,11 +45,12 @@ namespace ExampleHost
             }
             else
             {
-                var parameters = new RunParameters { PrinterCode = printer };
-                foreach (string pair in args.Skip(4))
-                    Set(driver, parameters, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
                 byte[] file = reportPath.EndsWith(".rpt", StringComparison.OrdinalIgnoreCase) ? Encoding.UTF8.GetBytes(reportPath) : File.ReadAllBytes(reportPath);
-                result = driver.Print(new Report(reportPath, file), parameters, driver.DriverSettings);
+                var report = new Report(reportPath, file);
+                if (connection == null && reportParameters.Count == 0)
+                    result = driver.Print(report, parameters, driver.DriverSettings);
+                else
+                    result = driver.Print(report, parameters, reportParameters, connection ?? string.Empty, driver.DriverSettings);
             }
             foreach (var error in result.Errors)
                 Console.WriteLine("Error {0}: {1}", error.Key, error.Value);

@@ -11,22 +11,6 @@ namespace DriverTests
     {
         private readonly BixolonHandler handler = new BixolonHandler();
 
-        private static string PrinterOutput(Func<PrintResult> print, out PrintResult result)
-        {
-            var output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                result = print();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString().Replace(Environment.NewLine, "\n");
-        }
-
         private static Report Template(string text)
         {
             return new Report("label.prn", Encoding.GetEncoding(1250).GetBytes(text));
@@ -38,7 +22,7 @@ namespace DriverTests
             var date = new DateTime(2026, 12, 10);
             var parameters = new RunParameters { PrinterCode = "LabelPrinter", StringPar1 = "Żółw", IntPar1 = 3, NumericPar1 = 2.5m, DatePar1 = date, NoOfCopies = 2, StartFrom = 4 };
 
-            string output = PrinterOutput(() => handler.Print(Template("StringPar1 IntPar1 NumericPar1 DatePar1 NoOfCopies CCNo;"), parameters, handler.DriverSettings), out PrintResult result);
+            string output = ConsoleOutput.Of(() => handler.Print(Template("StringPar1 IntPar1 NumericPar1 DatePar1 NoOfCopies CCNo;"), parameters, handler.DriverSettings), out PrintResult result);
 
             Assert.Empty(result.Errors);
             string label = "Żółw 3 2.5 " + date.ToShortDateString() + " 2 ";
@@ -50,7 +34,7 @@ namespace DriverTests
         {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, handler.TestReportFile);
 
-            string output = PrinterOutput(() => handler.Test("LabelPrinter", path), out PrintResult result);
+            string output = ConsoleOutput.Of(() => handler.Test("LabelPrinter", path), out PrintResult result);
 
             Assert.Empty(result.Errors);
             Assert.Equal("[LabelPrinter]\n" + File.ReadAllText(path).Replace(Environment.NewLine, "\n") + "\n", output);
@@ -59,8 +43,8 @@ namespace DriverTests
         [Fact]
         public void AnUnknownPrinterCannotBeConnected()
         {
-            string output = PrinterOutput(() => handler.Print(Template("IntPar1"), new RunParameters { PrinterCode = "Nowhere" }), out PrintResult print);
-            output += PrinterOutput(() => handler.Test("Nowhere", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, handler.TestReportFile)), out PrintResult test);
+            string output = ConsoleOutput.Of(() => handler.Print(Template("IntPar1"), new RunParameters { PrinterCode = "Nowhere" }), out PrintResult print);
+            output += ConsoleOutput.Of(() => handler.Test("Nowhere", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, handler.TestReportFile)), out PrintResult test);
 
             Assert.Equal("", output);
             Assert.Equal(2, Assert.Single(print.Errors).Key);
@@ -73,7 +57,7 @@ namespace DriverTests
         {
             var parameters = new RunParameters { PrinterCode = "LabelPrinter", IntPar1 = 1, IntPar10 = 10, StringPar1 = "one", StringPar10 = "ten", NumericPar1 = 1, NumericPar15 = 15, DatePar1 = DateTime.MinValue };
 
-            string output = PrinterOutput(() => handler.Print(Template("IntPar10,IntPar1,StringPar10,StringPar1,NumericPar15,NumericPar1"), parameters), out PrintResult result);
+            string output = ConsoleOutput.Of(() => handler.Print(Template("IntPar10,IntPar1,StringPar10,StringPar1,NumericPar15,NumericPar1"), parameters), out PrintResult result);
 
             Assert.Equal("[LabelPrinter]\n10,1,ten,one,15,1\n", output);
         }

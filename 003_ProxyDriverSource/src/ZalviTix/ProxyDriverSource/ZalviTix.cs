@@ -1,4 +1,4 @@
-using CylaLia.LabelPrinting.Drivers;
+using CompuTec.LabelPrinting.Drivers;
 using CylaLia.LabelsService.ProxyConnector;
 using ZalviTix;
 using NLog;
@@ -183,6 +183,7 @@ namespace ProxyDriver
             PrintResult printResult = new PrintResult();
             try
             {
+                printResult = Print(new Report(reportpath, Encoding.UTF8.GetBytes(reportpath)), new RunParameters { PrinterCode = printercode });
                 logger.Trace("Test Print succeeded");
                 return printResult.OK;
             }
@@ -204,8 +205,13 @@ namespace ProxyDriver
         public PrintResult PrintByPDF(Report report, RunParameters parameters, List<KeyValuePair<string, string>> repParameters, string connection)
         {
             PrintResult printResult = new PrintResult();
-
-            return printResult.OK;
+            ILabelsProxyConnector labelsConnector = ProxyManager.Manager.GetConnection(this.DriverSettings.Where(x => x.ParameterName == "CTServiceLayer").First().Value);
+            if (!labelsConnector.IsConnected)
+            {
+                printResult.AddError(100, string.Format("Not connected to HUB[{0}]", labelsConnector.Address));
+                return printResult;
+            }
+            return PrintReportByAPIGateway(report, parameters, repParameters, connection, printResult, labelsConnector);
         }
 
         public PrintResult Print(Report report, RunParameters parameters, List<KeyValuePair<string, string>> repParameters, string connection)
