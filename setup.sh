@@ -6,6 +6,7 @@ if ! command -v mono >/dev/null || ! command -v cupsd >/dev/null || ! command -v
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel cups-daemon cups-client
 fi
 pgrep -x cupsd >/dev/null || cupsd
+mkdir -p "${XDG_CONFIG_HOME:-$HOME/.config}"  # ApplicationData under Mono, where the Crystal driver keeps SAP test reports
 for queue in LabelPrinter None; do
     tries=0
     until lpadmin -p "$queue" -E -v file:///dev/null; do

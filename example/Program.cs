@@ -3,7 +3,11 @@
 //   ExampleHost <driver.dll> print <printer> <report> [Name=Value ...]
 // Name=Value sets the RunParameters property of that name, or else sets or adds the driver setting of that name;
 // Param:Name=Value adds a report parameter and Connection=... gives the connection string, for the Print overload with both.
+// The Crystal driver's calls with SAP Business One, whose company is a folder here (see stubs/SAPbobsCOM):
+//   ExampleHost CrystalDriver.dll sapreport <printer> <SAP folder> <company> <server> <user> <password> [<NDB> [<report type>]]
+//   ExampleHost CrystalDriver.dll getfile <report code> <file name> <SAP folder>
 using CompuTec.LabelPrinting.Drivers;
+using SAPbobsCOM;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,11 +28,17 @@ namespace ExampleHost
                 return 2;
             }
             IDriver driver = LoadDriver(args[0]);
+            if (args[1] == "getfile")
+            {
+                bool written = ((dynamic)driver).GetFile(args[2], args[3], new CompanyService(args[4]));
+                Console.WriteLine(written ? "OK" : "GetFile failed");
+                return written ? 0 : 1;
+            }
             string printer = args[2], reportPath = args[3];
             var parameters = new RunParameters { PrinterCode = printer };
             var reportParameters = new List<KeyValuePair<string, string>>();
             string connection = null;
-            foreach (string pair in args.Skip(4))
+            foreach (string pair in args.Skip(4).Where(a => args[1] != "sapreport"))
             {
                 string name = pair.Substring(0, pair.IndexOf('=')), value = pair.Substring(pair.IndexOf('=') + 1);
                 if (name.StartsWith("Param:"))
@@ -39,7 +49,11 @@ namespace ExampleHost
                     Set(driver, parameters, name, value);
             }
             PrintResult result;
-            if (args[1] == "test")
+            if (args[1] == "sapreport")
+            {
+                result = ((dynamic)driver).PrintTestReport(printer, new CompanyService(reportPath), args[4], args[5], args[6], args[7], args.ElementAtOrDefault(8) ?? "", args.ElementAtOrDefault(9) ?? "INV20002");
+            }
+            else if (args[1] == "test")
             {
                 result = driver.Test(printer, reportPath);
             }

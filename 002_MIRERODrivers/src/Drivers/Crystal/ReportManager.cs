@@ -1,4 +1,4 @@
-using CylaLia.LabelPrinting.Drivers;
+using CompuTec.LabelPrinting.Drivers;
 using CrystalDecisions.Shared;
 
 using CrystalDecisions.CrystalReports.Engine;
@@ -78,7 +78,8 @@ namespace CrystalDriver
         
         private static void SetPrinterSettings(ref PrinterSettings ps, List<IDriverProperty> dpList)
         {
-
+            var pageSettings = ps.DefaultPageSettings;
+            SetPageSettings(ref pageSettings, dpList);
         }
 
         private static void SetParameters(ref ReportDocument doc, RunParameters rp,int copyNo)
