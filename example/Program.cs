@@ -35,10 +35,12 @@ namespace ExampleHost
                 return written ? 0 : 1;
             }
             string printer = args[2], reportPath = args[3];
+            if (args[1] == "sapreport")
+                return Show(((dynamic)driver).PrintTestReport(printer, new CompanyService(reportPath), args[4], args[5], args[6], args[7], args.ElementAtOrDefault(8) ?? "", args.ElementAtOrDefault(9) ?? "INV20002"));
             var parameters = new RunParameters { PrinterCode = printer };
             var reportParameters = new List<KeyValuePair<string, string>>();
             string connection = null;
-            foreach (string pair in args.Skip(4).Where(a => args[1] != "sapreport"))
+            foreach (string pair in args.Skip(4))
             {
                 string name = pair.Substring(0, pair.IndexOf('=')), value = pair.Substring(pair.IndexOf('=') + 1);
                 if (name.StartsWith("Param:"))
@@ -49,11 +51,7 @@ namespace ExampleHost
                     Set(driver, parameters, name, value);
             }
             PrintResult result;
-            if (args[1] == "sapreport")
-            {
-                result = ((dynamic)driver).PrintTestReport(printer, new CompanyService(reportPath), args[4], args[5], args[6], args[7], args.ElementAtOrDefault(8) ?? "", args.ElementAtOrDefault(9) ?? "INV20002");
-            }
-            else if (args[1] == "test")
+            if (args[1] == "test")
             {
                 result = driver.Test(printer, reportPath);
             }
@@ -66,6 +64,12 @@ namespace ExampleHost
                 else
                     result = driver.Print(report, parameters, reportParameters, connection ?? string.Empty, driver.DriverSettings);
             }
+            return Show(result);
+        }
+
+        // Prints each error, the PDF written, or OK; exits non-zero on errors.
+        private static int Show(PrintResult result)
+        {
             foreach (var error in result.Errors)
                 Console.WriteLine("Error {0}: {1}", error.Key, error.Value);
             if (!string.IsNullOrEmpty(result.OutputFilePdf))
