@@ -1,7 +1,7 @@
 // Stand-in for the Crystal Reports engine: a report is a text template, each {?Name} in it a parameter field and
 // each {Table.Field} a field of a database table. Printing writes the text, parameters replaced by their values and
 // fields by their source, to standard output under the printer's name; exporting writes it to a file.
-// No data source connections and no subreports.
+// A line QE_DatabaseType=<type> gives the report one data source connection of that type. No subreports.
 using CrystalDecisions.Shared;
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,7 @@ namespace CrystalDecisions.CrystalReports.Engine
     {
         private static readonly Regex ParameterPattern = new Regex(@"\{\?([^}]+)\}");
         private static readonly Regex FieldPattern = new Regex(@"\{(\w+)\.(\w+)\}");
+        private static readonly Regex DataSourcePattern = new Regex(@"^QE_DatabaseType=(.*?)\r?$\n?", RegexOptions.Multiline);
         private string template;
 
         public List<ParameterField> ParameterFields { get; } = new List<ParameterField>();
@@ -29,6 +30,14 @@ namespace CrystalDecisions.CrystalReports.Engine
             if (!File.Exists(filename))
                 throw new FileNotFoundException("Load report failed.", filename);
             template = File.ReadAllText(filename);
+            Match dataSource = DataSourcePattern.Match(template);
+            if (dataSource.Success)
+            {
+                var connection = new ConnectionInfo();
+                connection.Attributes.Set("QE_DatabaseType", dataSource.Groups[1].Value);
+                DataSourceConnections.Add(connection);
+                template = DataSourcePattern.Replace(template, "");
+            }
             foreach (string name in ParameterPattern.Matches(template).Cast<Match>().Select(m => m.Groups[1].Value).Distinct())
                 ParameterFields.Add(new ParameterField { Name = name });
             foreach (string table in FieldPattern.Matches(template).Cast<Match>().Select(m => m.Groups[1].Value).Distinct())

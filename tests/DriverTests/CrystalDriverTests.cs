@@ -133,10 +133,25 @@ namespace DriverTests
         }
 
         [Fact]
-        public void TheOdbcConnectionStringNamesTheProxyDriverServerDatabaseAndNdb()
+        public void AnOdbcReportLogsTheTablesOnWithTheProxyConnectionStringOrTheOneInCrystalDat()
         {
-            Assert.Equal("DRIVER={B1CRHPROXY}" + ";SERVERNODE=hana:30015;DATABASE=SBODEMO;DATABASENAME=NDB", BlobManager2.GetTableConnectionInfo("hana:30015", "SBODEMO", true, "NDB"));
-            Assert.Equal("hana:30015", BlobManager2.GetTableConnectionInfo("hana:30015", "SBODEMO", false, "NDB"));
+            Report report = Template("inv.rpt", "QE_DatabaseType=ODBC (RDO)\nInvoice {?DocKey@} {OINV.DocNum}");
+            var reportParameters = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("DocKey@", "7") };
+            string crystalDat = Path.Combine(FolderPaths.DataDir, "Config", "crystal.dat");
+            Func<string> print = () => ConsoleOutput.Of(() => driver.Print(report, new RunParameters { PrinterCode = "LabelPrinter", TemplateCode = code }, reportParameters, "databaseName=SBODEMO;serverName=NDB1@hana:30015;userName=SYSTEM;password=pw", driver.DriverSettings), out PrintResult _);
+            ReportDir(code + "_0_0.pdf");
+
+            Assert.Equal("[LabelPrinter]\nInvoice 7 [OINV.DocNum: SBODEMO on DRIVER={B1CRHPROXY};SERVERNODE=hana:30015;DATABASE=SBODEMO;DATABASENAME=NDB1]\n", print());
+            Directory.CreateDirectory(Path.GetDirectoryName(crystalDat));
+            File.WriteAllText(crystalDat, "DSN=HANA_B1\n");
+            try
+            {
+                Assert.Equal("[LabelPrinter]\nInvoice 7 [OINV.DocNum: SBODEMO on DSN=HANA_B1]\n", print());
+            }
+            finally
+            {
+                File.Delete(crystalDat);
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using NLog;
 
@@ -8,7 +9,7 @@ namespace CrystalConfig
         #region Members
 
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private const string FileNameConfigPath = @"C:\ProgramData\CylaLia\CT Label Printing\Config\crystal.dat";
+        private static readonly string FileNameConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CylaLia", "CT Label Printing", "Config", "crystal.dat");
         private string connection;
 
         #endregion
