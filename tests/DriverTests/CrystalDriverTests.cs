@@ -140,6 +140,7 @@ namespace DriverTests
             string crystalDat = Path.Combine(FolderPaths.DataDir, "Config", "crystal.dat");
             Func<string> print = () => ConsoleOutput.Of(() => driver.Print(report, new RunParameters { PrinterCode = "LabelPrinter", TemplateCode = code }, reportParameters, "databaseName=SBODEMO;serverName=NDB1@hana:30015;userName=SYSTEM;password=pw", driver.DriverSettings), out PrintResult _);
             ReportDir(code + "_0_0.pdf");
+            ReportDir(code + "_0_0_0.pdf");
 
             Assert.Equal("[LabelPrinter]\nInvoice 7 [OINV.DocNum: SBODEMO on DRIVER={B1CRHPROXY};SERVERNODE=hana:30015;DATABASE=SBODEMO;DATABASENAME=NDB1]\n", print());
             Directory.CreateDirectory(Path.GetDirectoryName(crystalDat));
