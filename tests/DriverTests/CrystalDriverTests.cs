@@ -1,4 +1,5 @@
 using CompuTec.LabelPrinting.Drivers;
+using CrystalDecisions.Shared;
 using CrystalDriver;
 using SAPbobsCOM;
 using System;
@@ -55,6 +56,16 @@ namespace DriverTests
             Assert.Equal("[LabelPrinter]\nBox Gloves x12 copy 5\n[LabelPrinter]\nBox Gloves x12 copy 6\n", output);
             Assert.Equal("Box Gloves x12 copy 5", File.ReadAllText(ReportDir(code + "_0_1.pdf")));
             Assert.Equal("Box Gloves x12 copy 6", File.ReadAllText(ReportDir(code + "_0_2.pdf")));
+            Assert.Equal(ReportDir(code + "_0_2.pdf"), result.OutputFilePdf);
+        }
+
+        [Fact]
+        public void PrintWithoutAPrinterCodeStillSavesThePdf()
+        {
+            ConsoleOutput.Of(() => driver.Print(Template("box.rpt", "Box {?StringPar1}"), new RunParameters { StringPar1 = "Gloves", TemplateCode = code }, driver.DriverSettings), out PrintResult result);
+
+            Assert.Empty(result.Errors);
+            Assert.Equal("Box Gloves", File.ReadAllText(ReportDir(code + "_0_1.pdf")));
         }
 
         [Theory]
@@ -130,6 +141,18 @@ namespace DriverTests
             Assert.Equal("Invoice {?DocKey@}", File.ReadAllText(Path.Combine(dir, "inv.rpt")));
             Assert.False(driver.GetFile("INV99999", Path.Combine(dir, "missing.rpt"), companyService));
             Assert.False(File.Exists(Path.Combine(dir, "missing.rpt")));
+        }
+
+        [Fact]
+        public void ADocumentTypeReportLogsOnWithTheUserFromTheAppSettings()
+        {
+            string filename = Path.Combine(dir, "inv.rpt");
+            File.WriteAllText(filename, "Invoice {?DocKey@} {OINV.DocNum}");
+
+            ConnectionInfo logon = BlobManager2.GetReportDocument("INV", "7", ref filename).Database.Tables[0].LogOnInfo.ConnectionInfo;
+
+            Assert.Equal("B1READER", logon.UserID);
+            Assert.Equal("pw", logon.Password);
         }
 
         [Fact]

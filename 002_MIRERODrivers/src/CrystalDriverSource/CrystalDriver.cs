@@ -289,7 +289,7 @@ namespace CrystalDriver {
 
 
                 rm.Load(blobdata);
-                object _lock = _locks.GetOrAdd(parameters.PrinterCode?.ToString(), _ => new object());
+                object _lock = _locks.GetOrAdd(parameters.PrinterCode?.ToString() ?? string.Empty, _ => new object());
                 lock ( _lock )
 
                     for ( int loop = 1; loop <= noOfCopies; loop++ ) {
@@ -318,6 +318,7 @@ namespace CrystalDriver {
 
                                 logger.Trace("Save as Pdf ? Yes. Loc: " + fileOutput);
                                 rm.ExportToDisk(ExportFormatType.PortableDocFormat, fileOutput);
+                                result.OutputFilePdf = fileOutput;
 
                             } else {
                                 logger.Trace("Save as Pdf ? No");

@@ -20,9 +20,9 @@ namespace CrystalDriver
             SetParameters(ref doc, rp,copyNo);        
             //Set printer settings
             var ps = new PrinterSettings();
-            SetPrinterSettings(ref ps, dp);
+            var pageSettings = SetPrinterSettings(ref ps, dp);
             ps.PrinterName = rp.PrinterCode;
-            doc.PrintToPrinter(ps, new PageSettings(), false);
+            doc.PrintToPrinter(ps, pageSettings, false);
 
             return doc;
 
@@ -76,10 +76,11 @@ namespace CrystalDriver
 
         }
         
-        private static void SetPrinterSettings(ref PrinterSettings ps, List<IDriverProperty> dpList)
+        private static PageSettings SetPrinterSettings(ref PrinterSettings ps, List<IDriverProperty> dpList)
         {
             var pageSettings = ps.DefaultPageSettings;
             SetPageSettings(ref pageSettings, dpList);
+            return pageSettings;
         }
 
         private static void SetParameters(ref ReportDocument doc, RunParameters rp,int copyNo)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing.Printing;
 using System.IO;
 using CrystalDecisions.Shared;
@@ -209,7 +210,7 @@ namespace CrystalDriver
 
             var rep = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
             rep.Load(filename);
-            Conf conf = new Conf { Company = "PFDEMOGB", SQLServer = "hana.example:30015", SQLUserName="SYSTEM", SQLPassword="<password>" };
+            Conf conf = new Conf { Company = "PFDEMOGB", SQLServer = "hana.example:30015", SQLUserName=ConfigurationManager.AppSettings["SQLUserName"], SQLPassword=ConfigurationManager.AppSettings["SQLPassword"] };
              bool isODBC = false;
              if (rep != null && rep.DataSourceConnections.Count > 0)
             {
