@@ -1,4 +1,5 @@
 using CompuTec.LabelPrinting.Drivers;
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -79,6 +80,19 @@ namespace DriverTests
         }
 
         [Fact]
+        public void APathOutsideAReportsFolderIsSentAsItIs()
+        {
+            Func<Report> outside = () => new Report("box.rpt", Encoding.UTF8.GetBytes(@"Labels\box.rpt"));
+            var empty = new List<KeyValuePair<string, string>>();
+
+            string output = ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, Settings(Hub)), out PrintResult print);
+            output += ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, empty, "", Settings(Hub)), out PrintResult withConnection);
+
+            Assert.Empty(print.Errors.Concat(withConnection.Errors));
+            Assert.Equal(2, Regex.Matches(output, "<ReportFile>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(@"Labels\box.rpt")) + "</ReportFile>").Count);
+        }
+
+        [Fact]
         public void TestSendsTheTestReportThroughTheHub()
         {
             driver.DriverSettings = Settings(Hub);
@@ -112,10 +126,11 @@ namespace DriverTests
             driver.DriverSettings = Settings(Hub);
             var withAddress = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("WebAddress", "http://localhost:8090/pdf") };
 
-            string without = ConsoleOutput.Of(() => driver.PrintByPDF(BoxReport(), new RunParameters { PrinterCode = "LabelPrinter" }, new List<KeyValuePair<string, string>>(), ""), out PrintResult _);
+            string without = ConsoleOutput.Of(() => driver.PrintByPDF(BoxReport(), new RunParameters { PrinterCode = "LabelPrinter" }, new List<KeyValuePair<string, string>>(), ""), out PrintResult result);
             string with = ConsoleOutput.Of(() => driver.PrintByPDF(new Report("box.rpt", new byte[0]), new RunParameters { PrinterCode = "LabelPrinter" }, withAddress, ""), out PrintResult _);
 
             Assert.Equal("", without);
+            Assert.Equal(new KeyValuePair<int, string>(0, "No WebAddress"), Assert.Single(result.Errors));
             Assert.Equal("[HUB " + Hub + "] Print PDF on LabelPrinter: box.rpt from http://localhost:8090/pdf\n", with);
         }
     }

@@ -152,7 +152,7 @@ namespace ProxyDriver
                 string keyword = "\\Reports\\";
                 int posRep = origPath.IndexOf(keyword);
                 logger.Trace("posRep=" + posRep.ToString());
-                string reportFileRelativePath = origPath.Substring(posRep + keyword.Length);
+                string reportFileRelativePath = posRep < 0 ? origPath : origPath.Substring(posRep + keyword.Length);
                 logger.Trace("reportFileRelativePath=" + reportFileRelativePath);
                 report.ReportFile = System.Text.Encoding.UTF8.GetBytes(reportFileRelativePath);
 
@@ -251,7 +251,7 @@ namespace ProxyDriver
                 string keyword = "\\Reports\\";
                 int posRep = origPath.IndexOf(keyword);
                 logger.Trace("posRep=" + posRep.ToString());
-                string reportFileRelativePath = origPath.Substring(posRep + keyword.Length);
+                string reportFileRelativePath = posRep < 0 ? origPath : origPath.Substring(posRep + keyword.Length);
                 logger.Trace("reportFileRelativePath=" + reportFileRelativePath);
                 report.ReportFile = System.Text.Encoding.UTF8.GetBytes(reportFileRelativePath);
 
@@ -285,6 +285,7 @@ namespace ProxyDriver
                     if (address.Value == null)
                     {
                         logger.Error("No WebAddress");
+                        printResult.AddError(0, "No WebAddress");
                         return printResult;
                     }
                     url = address.Value;
