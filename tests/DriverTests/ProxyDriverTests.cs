@@ -85,11 +85,12 @@ namespace DriverTests
             Func<Report> outside = () => new Report("box.rpt", Encoding.UTF8.GetBytes(@"Labels\box.rpt"));
             var empty = new List<KeyValuePair<string, string>>();
 
-            string output = ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, Settings(Hub)), out PrintResult print);
-            output += ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, empty, "", Settings(Hub)), out PrintResult withConnection);
+            string print = ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, Settings(Hub)), out PrintResult printResult);
+            string withConnection = ConsoleOutput.Of(() => driver.Print(outside(), new RunParameters { PrinterCode = "LabelPrinter" }, empty, "", Settings(Hub)), out PrintResult withConnectionResult);
 
-            Assert.Empty(print.Errors.Concat(withConnection.Errors));
-            Assert.Equal(2, Regex.Matches(output, "<ReportFile>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(@"Labels\box.rpt")) + "</ReportFile>").Count);
+            Assert.Empty(printResult.Errors.Concat(withConnectionResult.Errors));
+            foreach (string output in new[] { print, withConnection })
+                Assert.Equal(@"Labels\box.rpt", Encoding.UTF8.GetString(Deserialize<Report>(output).ReportFile));
         }
 
         [Fact]
