@@ -116,7 +116,7 @@ namespace ProxyDriver
 
             IDriverProperty isServiceLayer = this.DriverSettings.Where(x => x.ParameterName.Equals("CTServiceLayer", StringComparison.CurrentCultureIgnoreCase)).First();
             IDriverProperty isPdfPrintDriverProperty = this.DriverSettings.Where(x => x.ParameterName.Equals("PrintUsingPDF")).FirstOrDefault();
-            dynamic isPdfPrint = isPdfPrintDriverProperty != null && isPdfPrintDriverProperty.Value.ToString() == "1";
+            bool isPdfPrint = isPdfPrintDriverProperty != null && isPdfPrintDriverProperty.Value.ToString() == "1";
             ILabelsProxyConnector labelsConnector = ProxyManager.Manager.GetConnection(isServiceLayer.Value);
 
             if (!labelsConnector.IsConnected)
@@ -127,13 +127,13 @@ namespace ProxyDriver
 
             if (isPdfPrint)
             {
-                List<KeyValuePair<string, string>> parameters2 = new List<KeyValuePair<string, string>>();
+                List<KeyValuePair<string, string>> pdfParameters = new List<KeyValuePair<string, string>>();
                 IDriverProperty address = this.DriverSettings.Where(k => k.ParameterName == "WebAddress").FirstOrDefault();
                 if (address != null)
                 {
-                    parameters2.Add(new KeyValuePair<string, string>("WebAddress", address.Value));
+                    pdfParameters.Add(new KeyValuePair<string, string>("WebAddress", address.Value));
                 }
-                return PrintReportByAPIGateway(report, parameters, parameters2, string.Empty, printResult, labelsConnector);
+                return PrintReportByAPIGateway(report, parameters, pdfParameters, string.Empty, printResult, labelsConnector);
             }
             else
             {
@@ -144,9 +144,6 @@ namespace ProxyDriver
         {
             try
             {
-                ProxySerializer proxySerializer = new ProxySerializer();
-                var start = DateTime.Now;
-
                 string origPath = System.Text.Encoding.UTF8.GetString(report.ReportFile);
                 logger.Trace("Report file " + origPath);
                 string keyword = "\\Reports\\";
@@ -173,7 +170,7 @@ namespace ProxyDriver
 
         public PrintResult Print(Report report, RunParameters parameters, IList<IDriverProperty> dp)
         {
-            this.DriverSettings = new List<IDriverProperty>(dp); ;
+            this.DriverSettings = new List<IDriverProperty>(dp);
             return this.Print(report, parameters);
         }
 
@@ -221,7 +218,7 @@ namespace ProxyDriver
             IDriverProperty isServiceLayer = this.DriverSettings.Where(x => x.ParameterName == "CTServiceLayer").First();
             ILabelsProxyConnector labelsConnector = ProxyManager.Manager.GetConnection(isServiceLayer.Value);
             IDriverProperty isPdfPrintDriverProperty = this.DriverSettings.Where(x => x.ParameterName == "PrintUsingPDF").FirstOrDefault();
-            dynamic isPdfPrint = isPdfPrintDriverProperty?.Value.ToString() == "1";
+            bool isPdfPrint = isPdfPrintDriverProperty?.Value.ToString() == "1";
 
             if (!labelsConnector.IsConnected)
             {
@@ -243,9 +240,6 @@ namespace ProxyDriver
         {
             try
             {
-                ProxySerializer proxySerializer = new ProxySerializer();
-                var start = DateTime.Now;
-
                 string origPath = System.Text.Encoding.UTF8.GetString(report.ReportFile);
                 logger.Trace(string.Format("Report name [{0}]", origPath));
                 string keyword = "\\Reports\\";
@@ -311,7 +305,7 @@ namespace ProxyDriver
 
         public PrintResult Print(Report report, RunParameters parameters, List<KeyValuePair<string, string>> repParameters, string connection, IList<IDriverProperty> dp)
         {
-            this.DriverSettings = new List<IDriverProperty>(dp); ;
+            this.DriverSettings = new List<IDriverProperty>(dp);
             return this.Print(report, parameters, repParameters, connection);
         }
     }
