@@ -94,19 +94,18 @@ namespace CrystalDriver
         {
             try
             {
-                var serv = companyService;
-                SAPbobsCOM.BlobParams oBlobParams = ((SAPbobsCOM.BlobParams)(serv.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlobParams)));
+                SAPbobsCOM.BlobParams oBlobParams = ((SAPbobsCOM.BlobParams)(companyService.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlobParams)));
                 oBlobParams.Table = "RDOC";
                 oBlobParams.Field = "Template";
                 SAPbobsCOM.BlobTableKeySegment oKeySegment = oBlobParams.BlobTableKeySegments.Add();
                 oKeySegment.Name = "DocCode";
                 oKeySegment.Value = ReportCode;
-                SAPbobsCOM.Blob oBlob = ((SAPbobsCOM.Blob)(serv.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlob)));
-                oBlob = serv.GetBlob(oBlobParams);
-                var xc= Convert.FromBase64String(oBlob.Content);
+                SAPbobsCOM.Blob oBlob = ((SAPbobsCOM.Blob)(companyService.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlob)));
+                oBlob = companyService.GetBlob(oBlobParams);
+                var content = Convert.FromBase64String(oBlob.Content);
 
                 FileStream fileStream = new FileStream(FileName, FileMode.CreateNew, FileAccess.Write);
-                fileStream.Write(xc, 0, xc.Length);
+                fileStream.Write(content, 0, content.Length);
                 fileStream.Close();
                 fileStream.Dispose();
                 return true;

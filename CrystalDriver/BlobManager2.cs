@@ -36,18 +36,17 @@ namespace CrystalDriver
         {
             try
             {
-                var serv = companyService;
-                SAPbobsCOM.BlobParams oBlobParams = ((SAPbobsCOM.BlobParams)(serv.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlobParams)));
+                SAPbobsCOM.BlobParams oBlobParams = ((SAPbobsCOM.BlobParams)(companyService.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlobParams)));
                 oBlobParams.Table = "RDOC";
                 oBlobParams.Field = "Template";//Blob Filed name
                 SAPbobsCOM.BlobTableKeySegment oKeySegment = oBlobParams.BlobTableKeySegments.Add();
                 oKeySegment.Name = "DocCode";
                 oKeySegment.Value = ReportCode;
-                SAPbobsCOM.Blob oBlob = ((SAPbobsCOM.Blob)(serv.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlob)));
-                oBlob = serv.GetBlob(oBlobParams);
-                var xc = Convert.FromBase64String(oBlob.Content);
+                SAPbobsCOM.Blob oBlob = ((SAPbobsCOM.Blob)(companyService.GetDataInterface(SAPbobsCOM.CompanyServiceDataInterfaces.csdiBlob)));
+                oBlob = companyService.GetBlob(oBlobParams);
+                var content = Convert.FromBase64String(oBlob.Content);
                 FileStream fileStream = new FileStream(FileName, FileMode.CreateNew, FileAccess.Write);
-                fileStream.Write(xc, 0, xc.Length);
+                fileStream.Write(content, 0, content.Length);
                 fileStream.Close();
                 fileStream.Dispose();
                 return true;
@@ -117,11 +116,11 @@ namespace CrystalDriver
 
                 foreach (CrystalDecisions.CrystalReports.Engine.Table tbl in rep.Database.Tables)
                 {
-                    CrystalDecisions.Shared.TableLogOnInfo LogonInfo_2 = tbl.LogOnInfo;
+                    CrystalDecisions.Shared.TableLogOnInfo logonInfo = tbl.LogOnInfo;
 
-                    LogonInfo_2.ConnectionInfo = myConnectionInfo;
+                    logonInfo.ConnectionInfo = myConnectionInfo;
 
-                    tbl.ApplyLogOnInfo(LogonInfo_2);
+                    tbl.ApplyLogOnInfo(logonInfo);
                 }
             }
             logger.Trace(string.Format("Parameters count: {0}",repParameters.Count));
@@ -143,7 +142,7 @@ namespace CrystalDriver
            
         }
 
-        public static TestResult GetReportToTest( SAPbobsCOM.CompanyService companyService,string company, string sqlServer, string sqlUseName, string sqlPassword, string ndbname, string reportType= "INV20002")
+        public static TestResult GetReportToTest( SAPbobsCOM.CompanyService companyService,string company, string sqlServer, string sqlUserName, string sqlPassword, string ndbname, string reportType= "INV20002")
         {
             TestResult result=new TestResult();
             
@@ -152,7 +151,7 @@ namespace CrystalDriver
             result.fileName= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Guid.NewGuid().ToString()+".rpt");
           
             bool isODBC = false;
-            var result2=GetFile(reportType, result.fileName, companyService);
+            GetFile(reportType, result.fileName, companyService);
             result.doc.Load(result.fileName);
 
             if (result.doc != null && result.doc.DataSourceConnections.Count > 0)
@@ -168,7 +167,7 @@ namespace CrystalDriver
             Conf conf= new Conf  { Company=company,
                 SQLPassword= sqlPassword,
             SQLServer=sqlServer,
-            SQLUserName=sqlUseName,
+            SQLUserName=sqlUserName,
             NDBName=ndbname
             };
             if (!isODBC)
@@ -191,11 +190,11 @@ namespace CrystalDriver
 
                 foreach (CrystalDecisions.CrystalReports.Engine.Table tbl in result.doc.Database.Tables)
                 {
-                    CrystalDecisions.Shared.TableLogOnInfo LogonInfo_2 = tbl.LogOnInfo;
+                    CrystalDecisions.Shared.TableLogOnInfo logonInfo = tbl.LogOnInfo;
 
-                    LogonInfo_2.ConnectionInfo = myConnectionInfo;
+                    logonInfo.ConnectionInfo = myConnectionInfo;
 
-                    tbl.ApplyLogOnInfo(LogonInfo_2);
+                    tbl.ApplyLogOnInfo(logonInfo);
                 }
             }
             int code = 1;
@@ -242,11 +241,11 @@ namespace CrystalDriver
 
                  foreach (CrystalDecisions.CrystalReports.Engine.Table tbl in rep.Database.Tables)
                  {
-                     CrystalDecisions.Shared.TableLogOnInfo LogonInfo_2 = tbl.LogOnInfo;
+                     CrystalDecisions.Shared.TableLogOnInfo logonInfo = tbl.LogOnInfo;
 
-                     LogonInfo_2.ConnectionInfo = myConnectionInfo;
+                     logonInfo.ConnectionInfo = myConnectionInfo;
 
-                     tbl.ApplyLogOnInfo(LogonInfo_2);
+                     tbl.ApplyLogOnInfo(logonInfo);
                  }
              }
 

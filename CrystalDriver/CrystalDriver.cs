@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 using CrystalDecisions.Shared;
 using CrystalDecisions.CrystalReports.Engine;
-using System.Collections.Concurrent;
 using System.Threading;
 
 namespace CrystalDriver {
@@ -54,14 +53,10 @@ namespace CrystalDriver {
         }
 
         public PrintResult Print(Report report, RunParameters parameters) {
-            try {
-                return PrintDocument(report, parameters);
-            }
-            finally {
-            }
+            return PrintDocument(report, parameters);
         }
 
-        //Add a public method for printing 3 params.
+        // Print with settings
         public PrintResult Print(Report report, RunParameters parameters, IList<IDriverProperty> dpList) {
             DriverSettings = new List<IDriverProperty>(dpList);
             return Print(report, parameters);
@@ -72,8 +67,7 @@ namespace CrystalDriver {
 
             //From ConnectionString to Dictionary
             Dictionary<string, string> connDictionary = DictionaryBuilder.BuildDictFromString(connection);
-            string blobdata = string.Empty;
-            blobdata = Encoding.UTF8.GetString(report.ReportFile);
+            string blobdata = Encoding.UTF8.GetString(report.ReportFile);
             logger.Trace("ReportName from Report model: " + report.ReportName);
             logger.Trace("ReportFile from Report File: " + report.ReportFile?.ToString());
 
@@ -104,25 +98,17 @@ namespace CrystalDriver {
 
             var doc = BlobManager2.GetReportDocument(ref blobdata, cnf, repParameters);
 
-            try {
-                logger.Trace("Print document");
-                return PrintDocument(doc, parameters);
-            }
-            finally {
-            }
+            logger.Trace("Print document");
+            return PrintDocument(doc, parameters);
         }
 
-        // Print with connection
-        public PrintResult PrintTestReport(string printer, CompanyService companyService, string company, string sqlServer, string sqlUseName, string sqlPassword, string NDBName, string reportType = "INV20002") {
+        // Print a test report taken from SAP
+        public PrintResult PrintTestReport(string printer, CompanyService companyService, string company, string sqlServer, string sqlUserName, string sqlPassword, string NDBName, string reportType = "INV20002") {
             logger.Trace($"Start getting Report from SAP: {reportType} ");
-            BlobManager2.TestResult testResult = BlobManager2.GetReportToTest(companyService, company, sqlServer, sqlUseName, sqlPassword, NDBName, reportType);
+            BlobManager2.TestResult testResult = BlobManager2.GetReportToTest(companyService, company, sqlServer, sqlUserName, sqlPassword, NDBName, reportType);
             logger.Trace($"End getting Report from SAP: {reportType}, filename {testResult.fileName} ");
-            try {
-                logger.Trace("Print test report document");
-                return PrintDocument(testResult.doc, new RunParameters { PrinterCode = printer });
-            }
-            finally {
-            }
+            logger.Trace("Print test report document");
+            return PrintDocument(testResult.doc, new RunParameters { PrinterCode = printer });
         }
 
         private string GetOutPutPathPDF(RunParameters parameters, string reportName) {
@@ -219,8 +205,7 @@ namespace CrystalDriver {
                     }
                     try {
                         if ( SaveAsPdf ) {
-                            string fileOutput = string.Empty;
-                            fileOutput = GetFullFileNameForPDF(parameters, pathToOutputPDF, loop);
+                            string fileOutput = GetFullFileNameForPDF(parameters, pathToOutputPDF, loop);
                             fileOutput = AddCCNoIfFileExists(loop, fileOutput);
 
                             logger.Trace("Save as Pdf ? Yes. Loc: " + fileOutput);
@@ -271,8 +256,7 @@ namespace CrystalDriver {
             ReportDocument rm = new ReportDocument();
 
             try {
-                string blobdata = string.Empty;
-                blobdata = Encoding.UTF8.GetString(report.ReportFile);
+                string blobdata = Encoding.UTF8.GetString(report.ReportFile);
                 logger.Trace("ReportName from Report model: " + report.ReportName);
                 logger.Trace("ReportFile from Report File: " + report.ReportFile?.ToString());
                 logger.Trace("Blobdata: " + blobdata);
@@ -289,7 +273,7 @@ namespace CrystalDriver {
 
 
                 rm.Load(blobdata);
-                object _lock = _locks.GetOrAdd(parameters.PrinterCode?.ToString() ?? string.Empty, _ => new object());
+                object _lock = _locks.GetOrAdd(parameters.PrinterCode ?? string.Empty, _ => new object());
                 lock ( _lock )
 
                     for ( int loop = 1; loop <= noOfCopies; loop++ ) {
@@ -312,8 +296,7 @@ namespace CrystalDriver {
                         }
                         try {
                             if ( SaveAsPdf ) {
-                                string fileOutput = string.Empty;
-                                fileOutput = GetFullFileNameForPDF(parameters, pathToOutputPDF, loop);
+                                string fileOutput = GetFullFileNameForPDF(parameters, pathToOutputPDF, loop);
                                 fileOutput = AddCCNoIfFileExists(loop, fileOutput);
 
                                 logger.Trace("Save as Pdf ? Yes. Loc: " + fileOutput);

@@ -11,8 +11,7 @@ namespace CrystalDriver
     {
         public void PrepareOutputFileName(ref string blobstring, RunParameters parameters, string prefix = "@")
         {
-            string variabile = ((
-                    new StringBuilder(blobstring)
+            blobstring = new StringBuilder(blobstring)
                     .Replace(prefix + "IntPar10", parameters.IntPar10.ToString())
                     .Replace(prefix + "IntPar1", parameters.IntPar1.ToString())
                     .Replace(prefix + "IntPar2", parameters.IntPar2.ToString())
@@ -85,9 +84,8 @@ namespace CrystalDriver
                     .Replace(prefix + "NoOfCopies", parameters.NoOfCopies.ToString())
                     .Replace(prefix + "RequestId", parameters.RequestId.ToString())
                     .Replace(prefix + "TemplateCode", parameters.TemplateCode.ToString())
-                    .Replace(prefix + "PrinterCode", parameters.PrinterCode.ToString()))
-                    .ToString());
-            blobstring = variabile;
+                    .Replace(prefix + "PrinterCode", parameters.PrinterCode.ToString())
+                    .ToString();
 
         }
 

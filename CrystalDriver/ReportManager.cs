@@ -52,7 +52,7 @@ namespace CrystalDriver
         private static void SetPageSettings(ref PageSettings ps, List<IDriverProperty> dpList)
         {
             IDriverProperty dp_margins = dpList.Where(c => c.ValueType == typeof(Margins)).FirstOrDefault();
-            IDriverProperty dp_papersoze = dpList.Where(c => c.ValueType == typeof(PaperSize)).FirstOrDefault();
+            IDriverProperty dp_papersize = dpList.Where(c => c.ValueType == typeof(PaperSize)).FirstOrDefault();
             IDriverProperty dp_Landscape = dpList.Where(c => c.ParameterName == "Landscape").FirstOrDefault();
             IDriverProperty dp_Color = dpList.Where(c => c.ParameterName == "Color").FirstOrDefault();
             if (dp_margins != null)
@@ -60,9 +60,9 @@ namespace CrystalDriver
                 var _value = dp_margins.Value.ToString().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 ps.Margins = new Margins(Convert.ToInt32(_value[0]), Convert.ToInt32(_value[1]), Convert.ToInt32(_value[2]), Convert.ToInt32(_value[3]));
             }
-            if (dp_papersoze != null)
+            if (dp_papersize != null)
             {               
-                var _value = dp_papersoze.Value.ToString().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                var _value = dp_papersize.Value.ToString().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 ps.PaperSize = new PaperSize(_value[0], Convert.ToInt32(_value[1]), Convert.ToInt32(_value[2]));
             }
             if (dp_Landscape != null)
