@@ -163,10 +163,9 @@ namespace BixolonDriver
             {
                 if (!BXLLIB.ConnectPrinter(parameters.PrinterCode))   //failed to connect
                 {
-                    var printResult2 = new PrintResult();
                     logger.Trace(string.Format("Counlnt connect to printer {0}",parameters.PrinterCode));
-                    printResult2.AddError(2, "Couldn't connect to printer");
-                    return printResult2;
+                    printResult.AddError(2, "Couldn't connect to printer");
+                    return printResult;
                 }
                 var noOfCopies = (parameters.NoOfCopies == 0) ? 1 : parameters.NoOfCopies;
                 logger.Trace(string.Format("Printing {0} copies", noOfCopies));
@@ -231,9 +230,8 @@ namespace BixolonDriver
                 logger.Trace("Sending test page");
                 if(!BXLLIB.ConnectPrinter(printercode))
                 {
-                    var printResult2 = new PrintResult();
-                    printResult2.AddError(2, "Couldn't connect to printer");
-                    return printResult2;
+                    printResult.AddError(2, "Couldn't connect to printer");
+                    return printResult;
                 }
                 BXLLIB.StartLabel();
                 BXLLIB.PrintDirect(reportstring);
